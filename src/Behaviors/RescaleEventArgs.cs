@@ -1,0 +1,8 @@
+using System;
+
+namespace NGPR.Behaviors
+{
+    public class RescaleEventArgs : EventArgs
+    {
+    }
+}

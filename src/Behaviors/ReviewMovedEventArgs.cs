@@ -1,0 +1,6 @@
+using System.Windows;
+
+namespace NGPR.Behaviors
+{
+    public delegate void ReviewMoveEventHandler(object sender, ReviewMoveEventArgs e);
+}

@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Microsoft.Win32;
+using NGPR.Properties;
+
+namespace NGPR.Commands
+{
+    public class AddImageCommand : BaseCommand
+    {
+        protected override void OnExecute(object parameter)
+        {
+            var multiselect = (parameter is string && bool.Parse((string)parameter));
+            var filenames = new List<string>();
+
+            if (AppEnvironment.Current.IsTrial)
+            {
+                var di = new DirectoryInfo(AppEnvironment.SamplePhotosPath);
+                if (!di.Exists)
+                {
+                    return;
+                }
+
+                try
+                {
+                    foreach (var file in di.GetFiles("*.jpg").Reverse())
+                    {
+                        filenames.Add(file.FullName);
+                        if (!multiselect) break;
+                    }
+                }
+                catch (DirectoryNotFoundException)
+                {
+                    // Fall back to the selection dialog
+                }
+            }
+            
+            if (filenames.Count == 0)
+            {
+                // Initial / Last used folder, default to MyPictures folder
+                var dir = Settings.Default.InitialDirectory;
+                if (String.IsNullOrEmpty(dir) || !Directory.Exists(dir))
+                {
+                    dir = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
+                }
+
+                // Otherwise open selection dialog
+                var dlg = new OpenFileDialog
+                              {
+                                  Multiselect = multiselect,
+                                  CheckFileExists = true,
+                                  InitialDirectory = dir,
+                                  Filter = Resources.LoadFilters
+                              };
+
+                if (dlg.ShowDialog() != true)
+                {
+                    return;
+                }
+
+                foreach (var s in dlg.FileNames)
+                {
+                    filenames.Add(s);
+                }
+
+                // Memorize the current folder
+                Settings.Default.InitialDirectory = Path.GetDirectoryName(dlg.FileName);
+                Settings.Default.Save();
+            }
+
+            var fileList = new List<Photo>();
+            foreach (var filename in filenames)
+            {
+                fileList.Add(new Photo { Filename = filename });
+            }
+
+            foreach (Photo photo in MainWindow.ResizePage.Photos)
+            {
+                fileList.Add(new Photo { Filename = photo.Filename });
+            }
+
+
+            // Go to Resize page
+            var nsp = System.Windows.Application.Current.FindResource("GoToResizePageCommand") as GoToResizePageCommand;
+            if (nsp == null)
+            {
+                return;
+            }
+
+            // Close the Filter menu
+            if (MainWindow.ResizePage != null)
+            {
+                MainWindow.ResizePage.CloseSubMenus();
+            }
+
+            nsp.Execute(fileList.ToArray());
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System.Windows;
+using System.Windows.Media.Imaging;
+using NGPR.Pages;
+
+namespace NGPR.Commands
+{
+    public class GoToCropPageCommand : BaseCommand
+    {
+        protected override void OnExecute(object parameter)
+        {
+            var p = new CropPage();
+            var s = parameter as BitmapSource;
+            if (s == null) return;
+            if (s is CroppedBitmap)
+            {
+                Int32Rect cRect = ((CroppedBitmap) s).SourceRect;
+                p.CropRect = new Rect(cRect.X, cRect.Y, cRect.Width, cRect.Height);
+                p.BitmapSource = ((CroppedBitmap) s).Source;
+            }
+            else
+            {
+                p.CropRect = new Rect(0, 0, s.PixelWidth, s.PixelHeight);
+                p.BitmapSource = s;
+            }
+            MainZone.Child = p;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using NGPR.Pages;
+
+namespace NGPR.Commands
+{
+    public class GoToSelectImagePageCommand : BaseCommand
+    {
+        protected override void OnExecute(object parameter)
+        {
+            var p = new SelectImagePage();
+            MainZone.Child = p;
+        }
+    }
+}

@@ -1,0 +1,131 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+
+namespace NGPR.Controls
+{
+    public class ZoomHintView : Control
+    {
+        public static readonly DependencyProperty BitmapSourceProperty;
+        public static readonly DependencyProperty ScaleProperty;
+        public static readonly DependencyProperty InvScaleProperty;
+
+        private System.Windows.Shapes.Rectangle _rectangle;
+        private System.Windows.Controls.Image _image;
+
+        private bool _isBusy;
+
+        private Size _filterTileImageSize;
+
+        static ZoomHintView()
+        {
+            BitmapSourceProperty =
+                DependencyProperty.Register("BitmapSource", typeof (System.Windows.Media.Imaging.BitmapSource),
+                                            typeof (ZoomHintView), new UIPropertyMetadata());
+
+            ScaleProperty = DependencyProperty.Register("Scale", typeof (double), typeof (ZoomHintView),
+                                                        new FrameworkPropertyMetadata(1.0, OnScalePropertyChanged));
+
+            InvScaleProperty = DependencyProperty.Register("InvScale", typeof (double), typeof (ZoomHintView),
+                                                           new FrameworkPropertyMetadata(1.0));
+
+
+            DefaultStyleKeyProperty.OverrideMetadata(typeof (ZoomHintView),
+                                                     new FrameworkPropertyMetadata(typeof (ZoomHintView)));
+        }
+
+        public override void OnApplyTemplate()
+        {
+            base.OnApplyTemplate();
+
+            _rectangle = GetTemplateChild("PART_RectangleView") as System.Windows.Shapes.Rectangle;
+            _image = GetTemplateChild("PART_ImageView") as System.Windows.Controls.Image;
+        }
+
+
+        public void UpdateRectangleView(Size bitmapSize, Size viewSize, Point position)
+        {
+            if (_isBusy)
+                return;
+
+            if (_rectangle == null)
+                return;
+
+            _filterTileImageSize = bitmapSize;
+
+
+            double fx = _image.ActualWidth/bitmapSize.Width;
+            double fy = _image.ActualHeight/bitmapSize.Height;
+            _rectangle.Width = viewSize.Width*fx;
+            _rectangle.Height = viewSize.Height*fy;
+
+
+            double left = position.X*fx;
+            double top = position.Y*fx;
+            var transform = new TranslateTransform(left, top);
+            _rectangle.RenderTransform = transform;
+        }
+
+
+        void UpdatePosition(Point originalPosition)
+        {
+            double left = originalPosition.X - _rectangle.ActualWidth/2;
+            double top = originalPosition.Y - _rectangle.ActualHeight/2;
+
+
+            Rect rect = new Rect(0, 0, _image.ActualWidth, _image.ActualHeight);
+
+            // Make sure rectangle doesnt jump out the area
+            if (left < rect.Left)
+                left = rect.Left;
+
+            if ((left + _rectangle.ActualWidth) > rect.Right)
+                left = rect.Right - rect.Left - _rectangle.ActualWidth;
+
+
+            if (top < rect.Top)
+                top = rect.Top;
+
+            if ((top + _rectangle.ActualHeight) > rect.Bottom)
+                top = rect.Bottom - rect.Top - _rectangle.ActualHeight;
+
+
+            // Update position of rectangle-control
+            var transform = new TranslateTransform(left, top);
+            _rectangle.RenderTransform = transform;
+        }
+
+
+        public System.Windows.Media.Imaging.BitmapSource BitmapSource
+        {
+            get { return (System.Windows.Media.Imaging.BitmapSource) GetValue(BitmapSourceProperty); }
+            set { SetValue(BitmapSourceProperty, value); }
+        }
+
+
+        public double Scale
+        {
+            get { return (double) GetValue(ScaleProperty); }
+            set { SetValue(ScaleProperty, value); }
+        }
+
+
+        static void OnScalePropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var source = (ZoomHintView) d;
+            source.OnScaleChanged((double) e.OldValue, (double) e.NewValue);
+        }
+
+
+        protected virtual void OnScaleChanged(double oldValue, double newValue)
+        {
+            InvScale = 1/Scale;
+        }
+
+        public double InvScale
+        {
+            get { return (double) GetValue(InvScaleProperty); }
+            set { SetValue(InvScaleProperty, value); }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace NGPR.Filters
+{
+    public interface IPropertySource
+    {
+        void OnPropertyChanged(Property p);
+    }
+}
