@@ -198,6 +198,14 @@ namespace NGPR
                         command.Execute(photos);
                     }
                 }
+                else
+                {
+                    var command = Current.FindResource("GoToSelectImagePageCommand") as Commands.GoToSelectImagePageCommand;
+                    if (command != null)
+                    {
+                        command.Execute(null);
+                    }
+                }
 
                 if (!liveUpdateFoundeFlag)
                 {

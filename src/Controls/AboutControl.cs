@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using NGPR.Commands;
 using NGPR.Properties;
-using Avanquest.Framework;
 
 namespace NGPR.Controls
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows;
 using Avanquest.Tools;
-using Avanquest.Tools.Controls;
 
 namespace NGPR.Filters
 {

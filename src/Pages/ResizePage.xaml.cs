@@ -15,9 +15,7 @@ using NGPR.Filters;
 using NGPR.Helpers;
 using NGPR.Properties;
 using NGPR.Services;
-using NGPR.Photoshop;
 using Avanquest.Tools;
-using NGPR.Requests;
 using NGPR;
 using Size = System.Windows.Size;
 
