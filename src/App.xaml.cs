@@ -93,7 +93,7 @@ namespace NGPR
 
                         if (!re.IsMatch(imageInputModifier) || !re.IsMatch(imageOutputModifier))
                         {
-                            MessageBox.Show(Properties.Resources.BadFormat);
+                            MessageBox.Show(NGPR.Properties.Resources.BadFormat);
                         }
                     }
                 }

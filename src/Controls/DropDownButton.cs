@@ -21,7 +21,7 @@ namespace NGPR.Controls
 
         public static readonly DependencyProperty DropDownPopupProperty =
             DependencyProperty.Register(
-                "Popup",
+                "DropDownPopup",
                 typeof(Popup),
                 typeof(DropDownButton),
                 new UIPropertyMetadata(HandleDropDownPopupChanged));

@@ -1,5 +1,7 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media;
 
 namespace NGPR.Controls
@@ -16,6 +18,8 @@ namespace NGPR.Controls
         private bool _isBusy;
 
         private Size _filterTileImageSize;
+
+        public event EventHandler<PanViewPositionEventArg> PanViewPositionChanged;
 
         static ZoomHintView()
         {
@@ -95,6 +99,47 @@ namespace NGPR.Controls
             _rectangle.RenderTransform = transform;
         }
 
+
+        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
+        {
+            base.OnMouseLeftButtonDown(e);
+            if (_rectangle == null || _image == null || _filterTileImageSize.Width <= 0 || _image.ActualWidth <= 0)
+                return;
+
+            _isBusy = CaptureMouse();
+            if (_isBusy)
+                MoveRectangle(e);
+        }
+
+        protected override void OnMouseMove(MouseEventArgs e)
+        {
+            base.OnMouseMove(e);
+            if (_isBusy)
+                MoveRectangle(e);
+        }
+
+        protected override void OnMouseLeftButtonUp(MouseButtonEventArgs e)
+        {
+            base.OnMouseLeftButtonUp(e);
+            ReleaseMouseCapture();
+        }
+
+        protected override void OnLostMouseCapture(MouseEventArgs e)
+        {
+            base.OnLostMouseCapture(e);
+            _isBusy = false;
+        }
+
+        void MoveRectangle(MouseEventArgs e)
+        {
+            UpdatePosition(e.GetPosition(_image));
+
+            var transform = (TranslateTransform)_rectangle.RenderTransform;
+            var position = new Point(transform.X * _filterTileImageSize.Width / _image.ActualWidth,
+                                     transform.Y * _filterTileImageSize.Height / _image.ActualHeight);
+            if (PanViewPositionChanged != null)
+                PanViewPositionChanged(this, new PanViewPositionEventArg(position));
+        }
 
         public System.Windows.Media.Imaging.BitmapSource BitmapSource
         {

@@ -37,6 +37,7 @@ namespace NGPR.Filters
             get { return _value; }
             set
             {
+                value = OnCoerceValue(_value, value);
                 if (EqualityComparer<T>.Default.Equals(_value, value))
                 {
                     return;

@@ -21,7 +21,7 @@ namespace NGPR.Filters
                 input[i] = new Byte3(source.Pixels[i]);
             }
 
-            Byte3[] work = new Byte3[newHeight * newWidth];
+            Byte3[] work = new Byte3[h * newWidth];
             Byte3[] output = new Byte3[newHeight * newWidth];
 
             /* Generate offset and weight tables */
@@ -147,9 +147,9 @@ namespace NGPR.Filters
                         r += work[index].R * weight;
                     }
                     int index2 = x + y * newWidth;
-                    output[index2].B = (Byte)Math.Min(Math.Max(b, 0.0), 255.0);
-                    output[index2].G = (Byte)Math.Min(Math.Max(g, 0.0), 255.0);
-                    output[index2].R = (Byte)Math.Min(Math.Max(r, 0.0), 255.0);
+                    output[index2].B = (Byte)Math.Min(Math.Max(b / contrib[y].Wsum, 0.0), 255.0);
+                    output[index2].G = (Byte)Math.Min(Math.Max(g / contrib[y].Wsum, 0.0), 255.0);
+                    output[index2].R = (Byte)Math.Min(Math.Max(r / contrib[y].Wsum, 0.0), 255.0);
                 }
                 progressReporter.AddProgress(progress);
                 progressReporter.CancellationToken.ThrowIfCancellationRequested();

@@ -48,7 +48,8 @@ namespace NGPR.Helpers
             this._isCompleted = true;
             this._isDisposed = true;
             this._progress = 1.0;
-            this.Invalidate();
+            // The loop ends once disposed, so the final values are handed over directly.
+            this._context.Post(new SendOrPostCallback(this.UpdateProperties), null);
         }
 
         public void Dispose()

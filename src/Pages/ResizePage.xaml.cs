@@ -483,7 +483,7 @@ namespace NGPR.Pages
             if (filenames == null) return;
 
             var c = Application.Current.FindResource("GoToResizePageCommand") as GoToResizePageCommand;
-            if (c != null) c.Execute(filenames);
+            if (c != null) c.Execute(filenames.Select(f => new Photo { Filename = f }).ToArray());
         }
 
         void SetScrollEvents()

@@ -56,6 +56,42 @@ namespace NGPR.Properties {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to About.
+        /// </summary>
+        public static string About {
+            get {
+                return ResourceManager.GetString("About", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Activate.
+        /// </summary>
+        public static string Activate {
+            get {
+                return ResourceManager.GetString("Activate", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Add photos….
+        /// </summary>
+        public static string AddPhotos {
+            get {
+                return ResourceManager.GetString("AddPhotos", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Back.
+        /// </summary>
+        public static string Back {
+            get {
+                return ResourceManager.GetString("Back", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to Plug-in mode takes TIFF or JPEG files only (.tif, .tiff, .jpg, .jpeg, .jpe)..
         /// </summary>
         public static string BadFormat {
@@ -65,11 +101,65 @@ namespace NGPR.Properties {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Cancel.
+        /// </summary>
+        public static string Cancel {
+            get {
+                return ResourceManager.GetString("Cancel", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to cm.
+        /// </summary>
+        public static string Centimeters {
+            get {
+                return ResourceManager.GetString("Centimeters", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Close.
+        /// </summary>
+        public static string Close {
+            get {
+                return ResourceManager.GetString("Close", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Continue the trial.
+        /// </summary>
+        public static string ContinueTrial {
+            get {
+                return ResourceManager.GetString("ContinueTrial", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to {0} - Copyright © {1} - Version {2}.
         /// </summary>
         public static string Copyright {
             get {
                 return ResourceManager.GetString("Copyright", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Crop.
+        /// </summary>
+        public static string Crop {
+            get {
+                return ResourceManager.GetString("Crop", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Delete this preset.
+        /// </summary>
+        public static string DeletePreset {
+            get {
+                return ResourceManager.GetString("DeletePreset", resourceCulture);
             }
         }
 
@@ -106,6 +196,15 @@ namespace NGPR.Properties {
         public static string Dither_ToolTip {
             get {
                 return ResourceManager.GetString("Dither_ToolTip", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Don't show this again.
+        /// </summary>
+        public static string DontShowAgain {
+            get {
+                return ResourceManager.GetString("DontShowAgain", resourceCulture);
             }
         }
 
@@ -164,6 +263,51 @@ namespace NGPR.Properties {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Enlargement.
+        /// </summary>
+        public static string Enlargement {
+            get {
+                return ResourceManager.GetString("Enlargement", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Enter your serial number:.
+        /// </summary>
+        public static string EnterSerial {
+            get {
+                return ResourceManager.GetString("EnterSerial", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Enter your Pro serial number:.
+        /// </summary>
+        public static string EnterSerialUpgrade {
+            get {
+                return ResourceManager.GetString("EnterSerialUpgrade", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Save the results in this folder:.
+        /// </summary>
+        public static string ExportFolder {
+            get {
+                return ResourceManager.GetString("ExportFolder", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Format:.
+        /// </summary>
+        public static string FileFormat {
+            get {
+                return ResourceManager.GetString("FileFormat", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to Box.
         /// </summary>
         public static string FilterNameBox {
@@ -196,6 +340,51 @@ namespace NGPR.Properties {
         public static string FilterNameIpol {
             get {
                 return ResourceManager.GetString("FilterNameIpol", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Filter settings.
+        /// </summary>
+        public static string FilterSettings {
+            get {
+                return ResourceManager.GetString("FilterSettings", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Finish.
+        /// </summary>
+        public static string Finish {
+            get {
+                return ResourceManager.GetString("Finish", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Flip horizontally.
+        /// </summary>
+        public static string FlipHorizontal {
+            get {
+                return ResourceManager.GetString("FlipHorizontal", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Flip vertically.
+        /// </summary>
+        public static string FlipVertical {
+            get {
+                return ResourceManager.GetString("FlipVertical", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to This folder does not exist..
+        /// </summary>
+        public static string FolderDoesNotExist {
+            get {
+                return ResourceManager.GetString("FolderDoesNotExist", resourceCulture);
             }
         }
 
@@ -236,6 +425,24 @@ namespace NGPR.Properties {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Height.
+        /// </summary>
+        public static string Height {
+            get {
+                return ResourceManager.GetString("Height", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Help.
+        /// </summary>
+        public static string Help {
+            get {
+                return ResourceManager.GetString("Help", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to High edge threshold.
         /// </summary>
         public static string HighEdgeThreshold {
@@ -250,6 +457,24 @@ namespace NGPR.Properties {
         public static string HighEdgeThreshold_ToolTip {
             get {
                 return ResourceManager.GetString("HighEdgeThreshold_ToolTip", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to inches.
+        /// </summary>
+        public static string Inches {
+            get {
+                return ResourceManager.GetString("Inches", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to JPEG quality:.
+        /// </summary>
+        public static string JpegQuality {
+            get {
+                return ResourceManager.GetString("JpegQuality", resourceCulture);
             }
         }
 
@@ -281,6 +506,15 @@ namespace NGPR.Properties {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Menu.
+        /// </summary>
+        public static string Menu {
+            get {
+                return ResourceManager.GetString("Menu", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to New preset.
         /// </summary>
         public static string NewPreset {
@@ -290,11 +524,83 @@ namespace NGPR.Properties {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Next.
+        /// </summary>
+        public static string Next {
+            get {
+                return ResourceManager.GetString("Next", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to This filter has no presets yet..
+        /// </summary>
+        public static string NoPresets {
+            get {
+                return ResourceManager.GetString("NoPresets", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to Normalize edge contrast.
         /// </summary>
         public static string NormalizeEdgeContrast {
             get {
                 return ResourceManager.GetString("NormalizeEdgeContrast", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to OK.
+        /// </summary>
+        public static string OK {
+            get {
+                return ResourceManager.GetString("OK", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Online support.
+        /// </summary>
+        public static string OnlineSupport {
+            get {
+                return ResourceManager.GetString("OnlineSupport", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Open a photo….
+        /// </summary>
+        public static string OpenPhoto {
+            get {
+                return ResourceManager.GetString("OpenPhoto", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Open several photos….
+        /// </summary>
+        public static string OpenPhotos {
+            get {
+                return ResourceManager.GetString("OpenPhotos", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Photos.
+        /// </summary>
+        public static string OpenedPhotos {
+            get {
+                return ResourceManager.GetString("OpenedPhotos", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to pixels.
+        /// </summary>
+        public static string Pixels {
+            get {
+                return ResourceManager.GetString("Pixels", resourceCulture);
             }
         }
 
@@ -335,6 +641,24 @@ namespace NGPR.Properties {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Description.
+        /// </summary>
+        public static string PresetDescription {
+            get {
+                return ResourceManager.GetString("PresetDescription", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Name.
+        /// </summary>
+        public static string PresetName {
+            get {
+                return ResourceManager.GetString("PresetName", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to The preset name cannot be empty..
         /// </summary>
         public static string PresetNameCannotBeEmpty {
@@ -344,11 +668,146 @@ namespace NGPR.Properties {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Presets.
+        /// </summary>
+        public static string Presets {
+            get {
+                return ResourceManager.GetString("Presets", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Saving your own presets comes with the Pro edition..
+        /// </summary>
+        public static string PresetsInPro {
+            get {
+                return ResourceManager.GetString("PresetsInPro", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Previous.
+        /// </summary>
+        public static string Previous {
+            get {
+                return ResourceManager.GetString("Previous", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Working….
+        /// </summary>
+        public static string Processing {
+            get {
+                return ResourceManager.GetString("Processing", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Quit.
+        /// </summary>
+        public static string Quit {
+            get {
+                return ResourceManager.GetString("Quit", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Recent photos.
+        /// </summary>
+        public static string RecentPhotos {
+            get {
+                return ResourceManager.GetString("RecentPhotos", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Redo.
+        /// </summary>
+        public static string Redo {
+            get {
+                return ResourceManager.GetString("Redo", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Reset.
+        /// </summary>
+        public static string Reset {
+            get {
+                return ResourceManager.GetString("Reset", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Resolution (dpi).
+        /// </summary>
+        public static string Resolution {
+            get {
+                return ResourceManager.GetString("Resolution", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to Original size: {0}.
         /// </summary>
         public static string ResultSize {
             get {
                 return ResourceManager.GetString("ResultSize", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Rotate left.
+        /// </summary>
+        public static string RotateLeft {
+            get {
+                return ResourceManager.GetString("RotateLeft", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Rotate right.
+        /// </summary>
+        public static string RotateRight {
+            get {
+                return ResourceManager.GetString("RotateRight", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Sample photo {0}.
+        /// </summary>
+        public static string SamplePhoto {
+            get {
+                return ResourceManager.GetString("SamplePhoto", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Or try a sample photo:.
+        /// </summary>
+        public static string SamplePhotos {
+            get {
+                return ResourceManager.GetString("SamplePhotos", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Save.
+        /// </summary>
+        public static string Save {
+            get {
+                return ResourceManager.GetString("Save", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Save all….
+        /// </summary>
+        public static string SaveAll {
+            get {
+                return ResourceManager.GetString("SaveAll", resourceCulture);
             }
         }
 
@@ -389,6 +848,24 @@ namespace NGPR.Properties {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Save the current settings as a preset.
+        /// </summary>
+        public static string SaveFirstPreset {
+            get {
+                return ResourceManager.GetString("SaveFirstPreset", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Save preset….
+        /// </summary>
+        public static string SavePreset {
+            get {
+                return ResourceManager.GetString("SavePreset", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to The filter settings have changed. Do you want to save them as a preset before cl.
         /// </summary>
         public static string SavePresetWhileClosing {
@@ -407,6 +884,24 @@ namespace NGPR.Properties {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Please enter a serial number..
+        /// </summary>
+        public static string SerialEmpty {
+            get {
+                return ResourceManager.GetString("SerialEmpty", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to This serial number is not valid..
+        /// </summary>
+        public static string SerialRefused {
+            get {
+                return ResourceManager.GetString("SerialRefused", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to Show edges.
         /// </summary>
         public static string ShowEdge {
@@ -416,11 +911,137 @@ namespace NGPR.Properties {
         }
 
         /// <summary>
+        ///   Looks up a localized string similar to Show the wizard at start.
+        /// </summary>
+        public static string ShowStartupWizard {
+            get {
+                return ResourceManager.GetString("ShowStartupWizard", resourceCulture);
+            }
+        }
+
+        /// <summary>
         ///   Looks up a localized string similar to The preset name contains characters that are not allowed in a file name..
         /// </summary>
         public static string SomeCharInPresetNameAreInvalid {
             get {
                 return ResourceManager.GetString("SomeCharInPresetNameAreInvalid", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Start page.
+        /// </summary>
+        public static string StartPage {
+            get {
+                return ResourceManager.GetString("StartPage", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to You are using the trial version: saved results carry a watermark. Activate the p.
+        /// </summary>
+        public static string TrialNotice {
+            get {
+                return ResourceManager.GetString("TrialNotice", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Undo.
+        /// </summary>
+        public static string Undo {
+            get {
+                return ResourceManager.GetString("Undo", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Unit.
+        /// </summary>
+        public static string Unit {
+            get {
+                return ResourceManager.GetString("Unit", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Upgrade to Pro.
+        /// </summary>
+        public static string UpgradeToPro {
+            get {
+                return ResourceManager.GetString("UpgradeToPro", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Use the trial.
+        /// </summary>
+        public static string UseTrial {
+            get {
+                return ResourceManager.GetString("UseTrial", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Views:.
+        /// </summary>
+        public static string Views {
+            get {
+                return ResourceManager.GetString("Views", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Website.
+        /// </summary>
+        public static string Website {
+            get {
+                return ResourceManager.GetString("Website", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Width.
+        /// </summary>
+        public static string Width {
+            get {
+                return ResourceManager.GetString("Width", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Step 1 of 3: set the enlargement with the slider, or type the size you want..
+        /// </summary>
+        public static string WizardStep1 {
+            get {
+                return ResourceManager.GetString("WizardStep1", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Step 2 of 3: pick a preset for the selected view's filter, or tune the filter's .
+        /// </summary>
+        public static string WizardStep2 {
+            get {
+                return ResourceManager.GetString("WizardStep2", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Step 3 of 3: compare filters side by side in 1, 2 or 4 views; each view chooses .
+        /// </summary>
+        public static string WizardStep3 {
+            get {
+                return ResourceManager.GetString("WizardStep3", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Click a view to select it: saving, presets and settings use the selected view's .
+        /// </summary>
+        public static string ZoneInfo {
+            get {
+                return ResourceManager.GetString("ZoneInfo", resourceCulture);
             }
         }
     }
