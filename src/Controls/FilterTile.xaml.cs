@@ -222,7 +222,7 @@ namespace NGPR.Controls
 
             var task = BitmapSourceHelper.LargeResize(input, filter, scale, Dpi, reporter);
             // Not on this thread: the reporter's thread may be waiting for it.
-            task.ContinueWith(t => reporter.Dispose());
+            task.ContinueWith(t => reporter.Dispose(), TaskScheduler.Default);
             task.ContinueWith(t =>
                 {
                     if (cancellation != _cancellation)

@@ -196,14 +196,17 @@ namespace NGPR.Tests
             public void SetProgress(double progress) { }
         }
 
-        [Theory]
-        [InlineData(typeof(BoxFilter))]
-        [InlineData(typeof(CatmullRomFilter))]
-        [InlineData(typeof(IpolFilter))]
-        [InlineData(typeof(EnlargerFilter))]
-        public void EnlargementKeepsFlatFlatAndStepsInPlace(Type filterType)
+        [Fact]
+        public void EnlargementKeepsFlatFlatAndStepsInPlace()
         {
-            var filter = FormatterServices.GetUninitializedObject(filterType);
+            foreach (var filterType in new[] { typeof(BoxFilter), typeof(CatmullRomFilter), typeof(IpolFilter), typeof(EnlargerFilter) })
+            {
+                EnlargeFlatAndSteps(FormatterServices.GetUninitializedObject(filterType));
+            }
+        }
+
+        private static void EnlargeFlatAndSteps(object filter)
+        {
             var onResize = typeof(ResizeConvFilter).GetMethod("OnResize", BindingFlags.Instance | BindingFlags.NonPublic);
             Func<BitmapData, BitmapData> enlarge = source => (BitmapData)onResize.Invoke(filter, new object[] { source, 2.5, new NoProgress() });
 
