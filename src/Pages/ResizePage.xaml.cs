@@ -639,6 +639,9 @@ namespace NGPR.Pages
                     break;
             }
 
+            Settings.Default.LastDisplayMode = selectedView;
+            Settings.Default.Save();
+
             pg.FilterTile1.UpdateIsSelected();
             pg.SetScrollEvents();
         }
