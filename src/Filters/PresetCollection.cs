@@ -18,12 +18,8 @@ namespace NGPR.Filters
             RootPath = Path.Combine(AppEnvironment.PresetsPath, filterType.Name);
 
             var appInfos = new DirectoryInfo(AppRootPath);
-            if (!appInfos.Exists)
-            {
-                return;
-            }
 
-            // Load system presets
+            // Load system presets (a missing folder is caught below, and the user's presets still load)
             try
             {
                 foreach (FileInfo file in appInfos.GetFiles("*.preset"))
