@@ -12,12 +12,7 @@ namespace Avanquest.Tools
 
         public LiveUpdateEx(string registryKey, IntPtr windowHandle)
         {
-            RegistryKey = registryKey;
-            WindowHandle = windowHandle;
         }
-
-        public string RegistryKey { get; private set; }
-        public IntPtr WindowHandle { get; private set; }
 
         /// <summary>The automatic check at start: there is no update service, so nothing is found.</summary>
         public bool OnLiveUpdateAuto()
