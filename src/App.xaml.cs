@@ -159,7 +159,7 @@ namespace NGPR
 
         public bool TryGetRegistryKey(string key, string keyName, out string value)
         {
-            var registryKey = Registry.LocalMachine.OpenSubKey(key, false);
+            using (var registryKey = Registry.LocalMachine.OpenSubKey(key, false))
             if (registryKey != null)
             {
                 var objectValue = registryKey.GetValue(keyName);

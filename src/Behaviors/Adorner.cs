@@ -164,6 +164,7 @@ namespace NGPR.Behaviors
             {
                 total.Prepend(transformObject.Matrix);
                 transformObject.Matrix = total;
+                RenderTransform = transformObject;
             }
             else
             {

@@ -155,6 +155,8 @@ namespace NGPR.Commands
             {
                 try
                 {
+                    if (task.Exception != null && !cts.IsCancellationRequested)
+                        throw task.Exception.GetBaseException();
                     if ((task.Exception == null) && !task.IsCanceled && task.Result != null)
                     {
                         bitmapSource = task.Result;

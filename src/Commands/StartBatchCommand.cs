@@ -77,7 +77,6 @@ namespace NGPR.Commands
                     pr2.SetProgress(0);
 
                     var t = ProcessFile(photo.Filename, saveAsFileName, resizeFilter, scale, dpi, pr2, encoderFactory);
-                    t.Start();
                     t.Wait(pr1.CancellationToken);
 
                     // Update the count of processed images
@@ -96,6 +95,8 @@ namespace NGPR.Commands
             task.ContinueWith(delegate
             {
                 MainWindow.ModalLayerContent = null;
+                if (task.IsFaulted)
+                    MessageBox.Show(task.Exception.GetBaseException().Message);
             },
             
             // Use current synchronization context for continuation on UI thread
@@ -130,9 +131,13 @@ namespace NGPR.Commands
 
             var t = BitmapSourceHelper.LargeResize(bitmapSource, resizeFilter, scale, dpi, pr);
 
-            // Show save result
-            t.ContinueWith(delegate(Task<BitmapSource> task)
+            t.Start();
+
+            // Save the result; the returned task ends once the file is written
+            return t.ContinueWith(delegate(Task<BitmapSource> task)
             {
+                if (task.Exception != null && !pr.CancellationToken.IsCancellationRequested)
+                    throw task.Exception.GetBaseException();
                 if ((task.Exception == null) && !task.IsCanceled && task.Result != null)
                 {
                     bitmapSource = task.Result;
@@ -147,8 +152,6 @@ namespace NGPR.Commands
                 }
             }
             );
-
-            return t;
         }
     }
 }

@@ -65,7 +65,7 @@ namespace NGPR.Controls
 
 
             double left = position.X*fx;
-            double top = position.Y*fx;
+            double top = position.Y*fy;
             var transform = new TranslateTransform(left, top);
             _rectangle.RenderTransform = transform;
         }

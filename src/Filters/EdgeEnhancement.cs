@@ -23,25 +23,14 @@ namespace NGPR.Filters
             return 255f * (0.114f * p.B + 0.587f * p.G + 0.299f * p.R);
         }
 
-        /// <param name="offEdgeAmount">Share (0..1) of the blur, sharpening and contrast also applied
-        /// off the edges; 0 keeps them to the edges.</param>
-        public BitmapData Process(bool isShowEdge, bool isNormalizeEdgeContrast, float lowEdgeThreshold, float highEdgeThreshold,
-                                  float gaussianKernelEdgeRadius, int gaussianKernelEdgeWidth, float edgeBlurSharpen, float edgeContrast, float offEdgeAmount)
+        /// <summary>Gaussian blur of sigma radius over 2 r + 1 taps, borders replicated.</summary>
+        private static Float3[] Smooth(Float3[] input, int w, int h, float radius, int r)
         {
-            int w = _source.Width, h = _source.Height;
-            Float3[] input = _source.Pixels;
-            if (input == null)
-            {
-                return new BitmapData(null, w, h);
-            }
-
-            // Gaussian kernel: sigma is the radius, the width gives the number of taps (odd).
-            int r = Math.Max(gaussianKernelEdgeWidth, 1) / 2;
             var kernel = new float[2 * r + 1];
             float sum = 0f;
             for (int t = -r; t <= r; t++)
             {
-                sum += kernel[t + r] = (float)Math.Exp(-t * t / (2.0 * gaussianKernelEdgeRadius * gaussianKernelEdgeRadius));
+                sum += kernel[t + r] = (float)Math.Exp(-t * t / (2.0 * radius * radius));
             }
             for (int t = 0; t < kernel.Length; t++)
             {
@@ -74,6 +63,25 @@ namespace NGPR.Filters
                     smooth[y * w + x] = v;
                 }
             });
+            return smooth;
+        }
+
+        /// <param name="edgeBlurRadius">Sigma of the blur that the sharpening and blurring along the
+        /// edges work from.</param>
+        public BitmapData Process(bool isShowEdge, bool isNormalizeEdgeContrast, float lowEdgeThreshold, float highEdgeThreshold,
+                                  float gaussianKernelEdgeRadius, int gaussianKernelEdgeWidth, float edgeBlurSharpen, float edgeContrast, float edgeBlurRadius)
+        {
+            int w = _source.Width, h = _source.Height;
+            Float3[] input = _source.Pixels;
+            if (input == null)
+            {
+                return new BitmapData(null, w, h);
+            }
+
+            var output = new Float3[input.Length];
+            var smooth = Smooth(input, w, h, gaussianKernelEdgeRadius, Math.Max(gaussianKernelEdgeWidth, 1) / 2);
+            // The blur and sharpening along the edges use their own radius; 0 leaves the pixels as they are.
+            var blurred = edgeBlurRadius > 0f ? Smooth(input, w, h, edgeBlurRadius, (int)Math.Ceiling(3 * edgeBlurRadius)) : input;
 
             // Gradient magnitude by central differences, borders replicated.
             var magnitude = new float[input.Length];
@@ -118,7 +126,7 @@ namespace NGPR.Filters
             }
 
             var white = new Float3(1f, 1f, 1f);
-            // Sharpening pushes a pixel away from its smoothed value (up to twice the difference),
+            // Sharpening pushes a pixel away from its blurred value (up to twice the difference),
             // blurring pulls it toward it (all the way at -10).
             float blurSharpen = edgeBlurSharpen > 0f ? edgeBlurSharpen / 5f : edgeBlurSharpen / 10f;
             Parallel.For(0, h, y =>
@@ -131,14 +139,13 @@ namespace NGPR.Filters
                         output[i] = isEdge[i] ? white : new Float3();
                         continue;
                     }
-                    float weight = isEdge[i] ? 1f : offEdgeAmount;
                     Float3 p = input[i];
-                    if (weight > 0f)
+                    if (isEdge[i])
                     {
-                        p += (input[i] - smooth[i]) * (blurSharpen * weight);
+                        p += (input[i] - blurred[i]) * blurSharpen;
                         // Local contrast: the luminance moves away from its local mean; normalized,
                         // the gain shrinks on strong edges and grows on weak ones.
-                        float gain = edgeContrast / 10f * weight;
+                        float gain = edgeContrast / 10f;
                         if (isNormalizeEdgeContrast)
                         {
                             gain *= highEdgeThreshold / Math.Max(magnitude[i], lowEdgeThreshold);

@@ -44,6 +44,12 @@ namespace NGPR.Filters
                         property.Read(reader);
                         foundProperties.Add(property);
                     }
+                    else
+                    {
+                        // An unknown name's value has no known length, so reading stops there
+                        // and the properties after it go back to their defaults.
+                        break;
+                    }
                 }
                 ResetNotPropertyToDefault(foundProperties, edgeProperties);
                 ResetNotPropertyToDefault(foundProperties, properties);

@@ -267,12 +267,11 @@ namespace NGPR.Filters
 						o = o2;
 					}
 
-					// The edge step runs if any of these three settings asks for it. The last
-					// argument is always passed as zero.
+					// The edge step runs if any of these three settings asks for it.
 					if (EdgeBlurSharpen != 0f || EdgeContrast > 0f || IsShowEdge)
 					{
 						o2 = new EdgeEnhancement(o).Process(IsShowEdge, IsNormalizeEdgeContrast, LowEdgeThreshold, HighEdgeThreshold, GaussianKernelEdgeRadius,
-						                                    GaussianKernelEdgeWidth, EdgeBlurSharpen, EdgeContrast, 0f);
+						                                    GaussianKernelEdgeWidth, EdgeBlurSharpen, EdgeContrast, EdgeBlurRadius);
 						o.Dispose();
 						o = o2;
 					}

@@ -4,7 +4,8 @@
  * which starts one background thread on first use and otherwise pulses it. That thread loops,
  * waiting up to half a second when nothing has changed, and uses the captured
  * SynchronizationContext to copy the fields into the public properties and raise one
- * PropertyChanged for all of them. Dispose stops the loop and waits for the thread to end.
+ * PropertyChanged for all of them, outside the lock. Dispose stops the loop and, except on the
+ * creating thread, which a pending Send waits for, waits for the thread to end.
  */
 using System;
 using System.ComponentModel;
@@ -29,12 +30,14 @@ namespace NGPR.Helpers
         private readonly object _lockInstance;
         private double _progress;
         private Thread _thread;
+        private readonly Thread _owner;
 
         public ProgressReporter(CancellationToken cancellationToken)
         {
             this.CancellationToken = cancellationToken;
             this._lockInstance = new object();
             this._context = SynchronizationContext.Current;
+            this._owner = Thread.CurrentThread;
         }
 
         public void AddProgress(double progress)
@@ -67,7 +70,10 @@ namespace NGPR.Helpers
                 // loop before Join waits on it.
                 Monitor.Pulse(this._lockInstance);
             }
-            thread.Join();
+            if (Thread.CurrentThread != this._owner)
+            {
+                thread.Join();
+            }
         }
 
         private void Invalidate()
@@ -116,10 +122,10 @@ namespace NGPR.Helpers
                         // pushes the current values.
                         Monitor.Wait(this._lockInstance, 500);
                     }
-                    if (!this._isDisposed)
-                    {
-                        this._context.Send(new SendOrPostCallback(this.UpdateProperties), null);
-                    }
+                }
+                if (!this._isDisposed)
+                {
+                    this._context.Send(new SendOrPostCallback(this.UpdateProperties), null);
                 }
             }
         }

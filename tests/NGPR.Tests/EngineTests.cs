@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Reflection;
 using System.Runtime.Serialization;
@@ -109,6 +110,36 @@ namespace NGPR.Tests
             }
         }
 
+        /// <summary>A thread that runs what is sent or posted to it in turn, as a UI thread does.</summary>
+        private sealed class LoopContext : SynchronizationContext
+        {
+            private readonly BlockingCollection<Action> _queue = new BlockingCollection<Action>();
+
+            public LoopContext()
+            {
+                new Thread(() =>
+                {
+                    SetSynchronizationContext(this);
+                    foreach (var action in _queue.GetConsumingEnumerable())
+                    {
+                        action();
+                    }
+                }) { IsBackground = true }.Start();
+            }
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                _queue.Add(() => d(state));
+            }
+
+            public override void Send(SendOrPostCallback d, object state)
+            {
+                var done = new ManualResetEventSlim();
+                _queue.Add(() => { d(state); done.Set(); });
+                done.Wait();
+            }
+        }
+
         private static void WaitFor(Func<bool> condition)
         {
             for (int n = 0; n < 500 && !condition(); n++)
@@ -143,6 +174,15 @@ namespace NGPR.Tests
                 WaitFor(() => reporter.IsCompleted && reporter.Progress == 1.0);
             }
             Assert.True(context.Sends + context.Posts >= 3);
+
+            // Disposed on its own busy thread while the worker waits there in Send, it lets go.
+            var loop = new LoopContext();
+            ProgressReporter owned = null;
+            var disposed = new ManualResetEventSlim();
+            loop.Send(_ => owned = new ProgressReporter(CancellationToken.None), null);
+            loop.Post(_ => { Thread.Sleep(200); owned.Dispose(); disposed.Set(); }, null);
+            owned.AddProgress(0.5);
+            Assert.True(disposed.Wait(5000));
         }
 
         private static double Variance(BitmapData data)
@@ -182,10 +222,13 @@ namespace NGPR.Tests
             var flat = new EdgeEnhancement(Image(40, 20, (x, y) => Gray(0.5f))).Process(true, false, 2.5f, 7.5f, 2f, 16, 0f, 0f, 0f);
             Assert.All(flat.Pixels, p => Assert.Equal(0f, p.G));
 
-            var sharp = new EdgeEnhancement(step()).Process(false, false, 2.5f, 7.5f, 2f, 16, 5f, 0f, 0f);
+            var sharp = new EdgeEnhancement(step()).Process(false, false, 2.5f, 7.5f, 2f, 16, 5f, 0f, 2f);
             Assert.True(sharp.Pixels[10 * 40 + 20].G - sharp.Pixels[10 * 40 + 19].G > 0.6f + 0.1f);
             Assert.True(sharp.Pixels[10 * 40 + 18].G < 0.2f && sharp.Pixels[10 * 40 + 21].G > 0.8f);
             Assert.Equal(0.2f, sharp.Pixels[10 * 40 + 2].G, 4);
+
+            var unblurred = new EdgeEnhancement(step()).Process(false, false, 2.5f, 7.5f, 2f, 16, 5f, 0f, 0f);
+            Assert.Equal(0.2f, unblurred.Pixels[10 * 40 + 18].G, 4); // no blur radius, nothing to sharpen from
         }
 
         private sealed class NoProgress : IProgressReporter
