@@ -19,7 +19,7 @@ namespace NGPR.Controls
 
         private Size _filterTileImageSize;
 
-        public event EventHandler<PanViewPositionEventArg> PanViewPositionChanged;
+        public event EventHandler<PanViewPositionEventArgs> PanViewPositionChanged;
 
         static ZoomHintView()
         {
@@ -138,7 +138,7 @@ namespace NGPR.Controls
             var position = new Point(transform.X * _filterTileImageSize.Width / _image.ActualWidth,
                                      transform.Y * _filterTileImageSize.Height / _image.ActualHeight);
             if (PanViewPositionChanged != null)
-                PanViewPositionChanged(this, new PanViewPositionEventArg(position));
+                PanViewPositionChanged(this, new PanViewPositionEventArgs(position));
         }
 
         public System.Windows.Media.Imaging.BitmapSource BitmapSource

@@ -433,7 +433,7 @@ namespace NGPR.Pages
                 Photos.MoveCurrentToNext();
         }
 
-        void HandlePanViewPositionChanged(object sender, PanViewPositionEventArg e)
+        void HandlePanViewPositionChanged(object sender, PanViewPositionEventArgs e)
         {
             DoScroll(e.Position.X, e.Position.Y);
         }

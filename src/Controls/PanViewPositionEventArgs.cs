@@ -4,9 +4,9 @@ using System.Windows;
 namespace NGPR.Controls
 {
     /// <summary>The pan view's rectangle position, in the filter tile's full size.</summary>
-    public class PanViewPositionEventArg : EventArgs
+    public class PanViewPositionEventArgs : EventArgs
     {
-        public PanViewPositionEventArg(Point position)
+        public PanViewPositionEventArgs(Point position)
         {
             Position = position;
         }
