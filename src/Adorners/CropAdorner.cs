@@ -259,11 +259,11 @@ namespace NGPR.Adorners
 			{
 				// The top-right and bottom-left corners need both sides to be at least 2 * w = 40
 				// pixels. The top-left and bottom-right corners below are drawn at every size.
-				dc.DrawGeometry(brushAnchor, penAnchor, GetCorderHandleGeometry(ptTopRight, -dirX, dirY, w, h));
-				dc.DrawGeometry(brushAnchor, penAnchor, GetCorderHandleGeometry(ptBottomLeft, dirX, -dirY, w, h));
+				dc.DrawGeometry(brushAnchor, penAnchor, GetCornerHandleGeometry(ptTopRight, -dirX, dirY, w, h));
+				dc.DrawGeometry(brushAnchor, penAnchor, GetCornerHandleGeometry(ptBottomLeft, dirX, -dirY, w, h));
 			}
-			dc.DrawGeometry(brushAnchor, penAnchor, GetCorderHandleGeometry(ptTopLeft, dirX, dirY, w, h));
-			dc.DrawGeometry(brushAnchor, penAnchor, GetCorderHandleGeometry(ptBottomRight, -dirX, -dirY, w, h));
+			dc.DrawGeometry(brushAnchor, penAnchor, GetCornerHandleGeometry(ptTopLeft, dirX, dirY, w, h));
+			dc.DrawGeometry(brushAnchor, penAnchor, GetCornerHandleGeometry(ptBottomRight, -dirX, -dirY, w, h));
 		}
 
 		/// <summary>
@@ -271,7 +271,7 @@ namespace NGPR.Adorners
 		/// Callers pass their w and h as W and w. For example, at (0,0) with unit axes, W = 20 and
 		/// w = 5 give vertices (0,0), (20,0), (20,5), (5,5), (5,20), (0,20).
 		/// </summary>
-		StreamGeometry GetCorderHandleGeometry(Point point, Vector vx, Vector vy, double W, double w)
+		StreamGeometry GetCornerHandleGeometry(Point point, Vector vx, Vector vy, double W, double w)
 		{
 			StreamGeometry geometry = new StreamGeometry();
 			using (StreamGeometryContext context = geometry.Open())

@@ -328,8 +328,8 @@ namespace NGPR.Adorners
 
 			if(!lengthSquared.IsZero())
 			{
-				Vector deelta = point - lineStart;
-				return Dot(deelta, segment) / lengthSquared;
+				Vector delta = point - lineStart;
+				return Dot(delta, segment) / lengthSquared;
 			}
 
 			// Return NaN as the values are incorrect (no line segment:
@@ -411,12 +411,12 @@ namespace NGPR.Adorners
 			// The segment direction and start are therefore mapped correctly, and point is treated
 			// as already being in the transformed space.
 			Vector lineSegment = matrix.Transform(b - a);
-			Vector deelta = point - matrix.Transform(a);
+			Vector delta = point - matrix.Transform(a);
 			double lengthSquared = lineSegment.LengthSquared;
 
 			// Project onto line segment.
 			resultParameter = lengthSquared < 1e-10 ?
-				0 : Dot(lineSegment, deelta) / lengthSquared;
+				0 : Dot(lineSegment, delta) / lengthSquared;
 			// A transformed squared length under 1e-10 (length under 1e-5) gives parameter 0 and
 			// returns a. Otherwise the parameter is clamped to [0,1]. resultPoint stays in the
 			// untransformed coordinates of a and b.

@@ -9,7 +9,7 @@ using System.Windows.Media;
 namespace NGPR.Adorners
 {
 	/// <summary>
-	/// Classe de base des classes de type HandleHelper.
+	/// Base class of the hit-test handles that HandleHelper holds.
 	/// </summary>
 	public abstract class Handle
 	{

@@ -28,13 +28,13 @@ namespace NGPR.Adorners
                 // Scales the fractional rectangle into element space. For example, element
                 // (10,20,100,50) with RelativeRect (0.5,0,0.5,1) gives (60,20,50,50), the right
                 // half. Rect.Contains counts points on the edges as inside.
-                Rect relativetRect = new Rect(
+                Rect scaledRect = new Rect(
                     elementRect.X + RelativeRect.X * elementRect.Width,
                     elementRect.Y + RelativeRect.Y * elementRect.Height,
                     RelativeRect.Width * elementRect.Width,
                     RelativeRect.Height * elementRect.Height);
 
-                return relativetRect.Contains(hitPoint);
+                return scaledRect.Contains(hitPoint);
             }
 
             public override bool HitTest(Point hitPoint, Rect bounds, System.Windows.Media.Matrix matrix, double zoom)
@@ -76,14 +76,14 @@ namespace NGPR.Adorners
                 // squared distance without a square root. For example, PixelRadius 8 at zoom 2
                 // gives 4 units, compared with 16. This overload ignores Direction and
                 // PixelDistance.
-                double pixelRadius = PixelRadius / viewZoom;
-                pixelRadius *= pixelRadius;
+                double radiusSquared = PixelRadius / viewZoom;
+                radiusSquared *= radiusSquared;
 
                 Point point = new Point(
                                     elementRect.X + RelativePosition.X * elementRect.Width,
                                     elementRect.Y + RelativePosition.Y * elementRect.Height);
 
-                return GeometryHelper.DistanceSquared(hitPoint, point) <= pixelRadius;
+                return GeometryHelper.DistanceSquared(hitPoint, point) <= radiusSquared;
             }
 
             public override bool HitTest(Point hitPoint, Rect bounds, System.Windows.Media.Matrix matrix, double zoom)
@@ -97,10 +97,10 @@ namespace NGPR.Adorners
                 // flip. The offset is not divided by zoom.
                 point += PixelDistance * Direction.X * xAxis + PixelDistance * Direction.Y * yAxis;
 
-                double pixelRadius = PixelRadius / zoom;
-                pixelRadius *= pixelRadius;
+                double radiusSquared = PixelRadius / zoom;
+                radiusSquared *= radiusSquared;
 
-                return GeometryHelper.DistanceSquared(hitPoint, point) <= pixelRadius;
+                return GeometryHelper.DistanceSquared(hitPoint, point) <= radiusSquared;
             }
         }
 
@@ -118,8 +118,8 @@ namespace NGPR.Adorners
 
             public override bool HitTest(Point hitPoint, Rect elementRect, double viewZoom)
             {
-                double pixelRadius = PixelRadius / viewZoom;
-                pixelRadius *= pixelRadius;
+                double radiusSquared = PixelRadius / viewZoom;
+                radiusSquared *= radiusSquared;
 
                 Point point1 = new Point(
                                     elementRect.X + RelativePosition1.X * elementRect.Width,
@@ -131,11 +131,11 @@ namespace NGPR.Adorners
 
                 // Only the bool result is used; the distance, projected point and fraction outputs
                 // are discarded. As with PointHandle, this overload applies no Direction offset.
-                double distSquare;
-                Point projectedPoint;
                 double fraction;
-                return GeometryHelper.GetClosestPointOnLineSegment(hitPoint, point1, point2, pixelRadius,
-                    out distSquare, out projectedPoint, out fraction);
+                Point projectedPoint;
+                double distanceSquared;
+                return GeometryHelper.GetClosestPointOnLineSegment(hitPoint, point1, point2, radiusSquared,
+                    out fraction, out projectedPoint, out distanceSquared);
             }
 
             public override bool HitTest(Point hitPoint, Rect bounds, System.Windows.Media.Matrix matrix, double zoom)
@@ -150,11 +150,11 @@ namespace NGPR.Adorners
                 Point point2 = matrix.Transform(GeometryHelper.Center(bounds, RelativePosition2));
                 point2 = point2 + PixelDistance * Direction.X * xAxis + PixelDistance * Direction.Y * yAxis;
 
-                double pixelRadius = PixelRadius / zoom;
-                pixelRadius *= pixelRadius;
+                double radiusSquared = PixelRadius / zoom;
+                radiusSquared *= radiusSquared;
 
                 var dist = GeometryHelper.ClosestPointDistanceSquaredOnLineSegment(hitPoint, point, point2);
-                return dist <= pixelRadius;
+                return dist <= radiusSquared;
             }
         }
 

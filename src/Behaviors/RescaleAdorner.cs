@@ -63,7 +63,7 @@ namespace NGPR.Behaviors
 
         private ContentAlignment _initialDirection;
         private Point _initialPoint;
-        private Vector _intialScale;
+        private Vector _initialScale;
         private Size _renderSize;
         private Transform _initialTransform;
         private Transform _initialTransformInverse;
@@ -240,7 +240,7 @@ namespace NGPR.Behaviors
             _initialTransformInverse = (Transform) _initialTransform.Inverse;
 
             _initialPoint = _initialTransformInverse.Transform(Mouse.PrimaryDevice.GetPosition(parent));
-            _intialScale = new CanonicalDecomposition(_initialTransform.Value).Scale;
+            _initialScale = new CanonicalDecomposition(_initialTransform.Value).Scale;
 
             _renderSize = adorned.RenderSize;
         }
@@ -365,13 +365,13 @@ namespace NGPR.Behaviors
                 if (RescaleBehavior != null && !RescaleBehavior.AllowFlip)
                 {
                     translation = new Vector(0, 0);
-                    currentScale = _intialScale;
+                    currentScale = _initialScale;
                     currentScale.X += scaleDeltaVector.X;
                     currentScale.Y += scaleDeltaVector.Y;
 
                     if (scaleDeltaVector.X < 0)
                     {
-                        scaleDeltaVector.X = _intialScale.X - currentScale.X;
+                        scaleDeltaVector.X = _initialScale.X - currentScale.X;
                         translation.X = -scaleDeltaVector.X*_renderSize.Width;
 
                         if (adornerKeepCenter)
@@ -387,7 +387,7 @@ namespace NGPR.Behaviors
                     }
                     if (scaleDeltaVector.Y < 0)
                     {
-                        scaleDeltaVector.Y = _intialScale.Y - currentScale.Y;
+                        scaleDeltaVector.Y = _initialScale.Y - currentScale.Y;
                         translation.Y = -scaleDeltaVector.Y*_renderSize.Height;
 
                         if (adornerKeepCenter)
