@@ -29,8 +29,8 @@ namespace NGPR
         {
             var args = new List<string>(e.Args).ToArray();
 
-            var imageInputModifier = string.Empty;
-            var imageOutputModifier = string.Empty;
+            var inputFilename = string.Empty;
+            var outputFilename = string.Empty;
             var isCalledFromPS = false;
 
             var callerName = string.Empty;
@@ -57,7 +57,7 @@ namespace NGPR
                     if ((i + 1) < args.Length)
                     {
                         i++;
-                        imageInputModifier = args[i];
+                        inputFilename = args[i];
                     }
                     continue;
                 }
@@ -67,20 +67,20 @@ namespace NGPR
                     if ((i + 1) < args.Length)
                     {
                         i++;
-                        imageOutputModifier = args[i];
+                        outputFilename = args[i];
                     }
                     continue;
                 }
 
 
-                imageInputModifier = arg;
+                inputFilename = arg;
             }
 
-            if (!string.IsNullOrEmpty(imageInputModifier))
+            if (!string.IsNullOrEmpty(inputFilename))
             {
-                if (File.Exists(imageInputModifier))
+                if (File.Exists(inputFilename))
                 {
-                    AppEnvironment.InputFilename = imageInputModifier;
+                    AppEnvironment.InputFilename = inputFilename;
 
                     if (isCalledFromPS)
                     {
@@ -89,9 +89,9 @@ namespace NGPR
 
                         AppEnvironment.IsCalledFromPS = true;
                         AppEnvironment.CallerName = callerName;
-                        AppEnvironment.OutputFilename = imageOutputModifier;
+                        AppEnvironment.OutputFilename = outputFilename;
 
-                        if (!re.IsMatch(imageInputModifier) || !re.IsMatch(imageOutputModifier))
+                        if (!re.IsMatch(inputFilename) || !re.IsMatch(outputFilename))
                         {
                             MessageBox.Show(NGPR.Properties.Resources.BadFormat);
                         }

@@ -49,7 +49,7 @@ namespace NGPR
 			set;
 		}
 
-		internal int ThumbnailLoaderLock;
+		internal int ThumbnailQueued;
 
 		int _visibleCount;
 		public int VisibleCount

@@ -106,11 +106,11 @@ namespace NGPR
 
         static BitmapSource CreateThumbnail(BitmapSource image)
         {
-            var sz1 = new Size(image.PixelWidth, image.PixelHeight);
-            var sz2 = ComputeScaleFactor(new Size(128d, 128d), sz1, Stretch.Uniform, StretchDirection.DownOnly);
-            if (sz2.Width != 1d || sz2.Height != 1d)
+            var pixelSize = new Size(image.PixelWidth, image.PixelHeight);
+            var scale = ComputeScaleFactor(new Size(128d, 128d), pixelSize, Stretch.Uniform, StretchDirection.DownOnly);
+            if (scale.Width != 1d || scale.Height != 1d)
             {
-                return new TransformedBitmap(image, new ScaleTransform(sz2.Width, sz2.Height));
+                return new TransformedBitmap(image, new ScaleTransform(scale.Width, scale.Height));
             }
             return image;
         }
@@ -159,8 +159,8 @@ namespace NGPR
                         BitmapCreateOptions.IgnoreColorProfile,
                         BitmapCacheOption.None);
 
-                    var bmp0 = decoder.Frames[0];
-                    image = new WriteableBitmap(CreateThumbnail(bmp0.Thumbnail ?? bmp0));
+                    var frame = decoder.Frames[0];
+                    image = new WriteableBitmap(CreateThumbnail(frame.Thumbnail ?? frame));
                     image.Freeze();
                 }
 
@@ -177,7 +177,7 @@ namespace NGPR
 
         public static void QueueLoad(Photo photo)
         {
-            if (Interlocked.Exchange(ref photo.ThumbnailLoaderLock, 1) != 0)
+            if (Interlocked.Exchange(ref photo.ThumbnailQueued, 1) != 0)
                 return;
 
             lock (Photos)

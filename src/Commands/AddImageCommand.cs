@@ -69,21 +69,21 @@ namespace NGPR.Commands
                 Settings.Default.Save();
             }
 
-            var fileList = new List<Photo>();
+            var photos = new List<Photo>();
             foreach (var filename in filenames)
             {
-                fileList.Add(new Photo { Filename = filename });
+                photos.Add(new Photo { Filename = filename });
             }
 
             foreach (Photo photo in MainWindow.ResizePage.Photos)
             {
-                fileList.Add(new Photo { Filename = photo.Filename });
+                photos.Add(new Photo { Filename = photo.Filename });
             }
 
 
             // Go to Resize page
-            var nsp = System.Windows.Application.Current.FindResource("GoToResizePageCommand") as GoToResizePageCommand;
-            if (nsp == null)
+            var goToResizePageCommand = System.Windows.Application.Current.FindResource("GoToResizePageCommand") as GoToResizePageCommand;
+            if (goToResizePageCommand == null)
             {
                 return;
             }
@@ -94,7 +94,7 @@ namespace NGPR.Commands
                 MainWindow.ResizePage.CloseSubMenus();
             }
 
-            nsp.Execute(fileList.ToArray());
+            goToResizePageCommand.Execute(photos.ToArray());
         }
     }
 }

@@ -72,8 +72,8 @@ namespace NGPR.Commands
 
 
             // Go to Resize page
-            var nsp = Application.Current.FindResource("GoToResizePageCommand") as GoToResizePageCommand;
-            if (nsp == null)
+            var goToResizePageCommand = Application.Current.FindResource("GoToResizePageCommand") as GoToResizePageCommand;
+            if (goToResizePageCommand == null)
             {
                 return;
             }
@@ -85,7 +85,7 @@ namespace NGPR.Commands
             }
 
             var photos = filenames.Select(filename => new Photo { Filename = filename }).ToArray();
-            nsp.Execute(photos);
+            goToResizePageCommand.Execute(photos);
         }
     }
 }

@@ -47,7 +47,7 @@ namespace NGPR.Commands
                 CurrentStepMessage = GetSaveAsFileName(_photos[0].Filename, destPath, fileExtension), UseCurrentProgressForCurrentStepMessage = false
             };
 
-            // Second use is the "east eggs" worm
+            // Second use is the current file's progress
             var pr2 = new ProgressReporter(cts.Token) { UseCurrentProgressForCurrentStepMessage = true };
 
             var progressControl = new ProgressControl
@@ -108,16 +108,16 @@ namespace NGPR.Commands
         {
             // Get the relevant params
             _photos = MainWindow.ResizePage.PhotoCollection.ToArray();
-            string importDirectory = Settings.Default.ExportDirectory;
-            if (String.IsNullOrEmpty(importDirectory) || !Directory.Exists(importDirectory))
+            string exportDirectory = Settings.Default.ExportDirectory;
+            if (String.IsNullOrEmpty(exportDirectory) || !Directory.Exists(exportDirectory))
             {
-                importDirectory = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
+                exportDirectory = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures);
             }
 
             // And run the batch after some cool dialog
             var batchSaveControl = new BatchSaveControl
             {
-                ExportFolder = importDirectory,
+                ExportFolder = exportDirectory,
                 SaveCallback = BatchRun
             };
             MainWindow.ModalLayerContent = batchSaveControl;
