@@ -149,7 +149,7 @@ namespace NGPR.Adorners
 			// FindResource throws when the key is missing. The as-cast gives null when the
 			// resource is not a Brush, and since the handles are later drawn with a null pen, they
 			// then paint nothing.
-			Brush accentBrush = Application.Current.FindResource("AccentColor") as Brush;
+			Brush accentBrush = Application.Current.FindResource("AccentBrush") as Brush;
 
 			//Calcul les position sur l'écran
 			dc.DrawRectangle(Brushes.Transparent, null, new Rect(this.RenderSize));

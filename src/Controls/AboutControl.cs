@@ -38,11 +38,11 @@ namespace NGPR.Controls
 
         private static void HandleHelpCommand(Object obj)
         {
-            var helpFileName = Assembly.GetExecutingAssembly().Location;
-            helpFileName = Path.GetDirectoryName(helpFileName);
-            var helpDir = Path.Combine(helpFileName, "Documentation");
-            helpDir = Path.Combine(helpDir, AppEnvironment.Current.IsPro ? "Help.chm" : "HelpStd.chm");
-            Process.Start(helpDir);
+            var appDirectory = Assembly.GetExecutingAssembly().Location;
+            appDirectory = Path.GetDirectoryName(appDirectory);
+            var helpFilePath = Path.Combine(appDirectory, "Documentation");
+            helpFilePath = Path.Combine(helpFilePath, AppEnvironment.Current.IsPro ? "Help.chm" : "HelpStd.chm");
+            Process.Start(helpFilePath);
         }
 
         private static void HandleWebsiteCommand(Object obj)

@@ -163,24 +163,24 @@ namespace NGPR.Controls
         private static void HandleDropDownContextMenuChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             DropDownButton ddb = (DropDownButton)o;
-            ContextMenu oldPopup = (ContextMenu)e.OldValue;
-            ContextMenu newPopup = (ContextMenu)e.NewValue;
-            if (oldPopup != null)
+            ContextMenu oldMenu = (ContextMenu)e.OldValue;
+            ContextMenu newMenu = (ContextMenu)e.NewValue;
+            if (oldMenu != null)
             {
-                oldPopup.Opened -= ddb.HandlePopupContentOpened;
-                oldPopup.Closed -= ddb.HandlePopupContentClosed;
+                oldMenu.Opened -= ddb.HandlePopupContentOpened;
+                oldMenu.Closed -= ddb.HandlePopupContentClosed;
                 ddb.Checked -= ddb.HandleCheckedChanged;
                 ddb.Unchecked -= ddb.HandleUncheckedChanged;
             }
 
-            if (newPopup != null)
+            if (newMenu != null)
             {
-                newPopup.PlacementTarget = ddb;
-                newPopup.Placement = PlacementMode.Bottom;
+                newMenu.PlacementTarget = ddb;
+                newMenu.Placement = PlacementMode.Bottom;
 
-                newPopup.Opened += ddb.HandlePopupContentOpened;
-                newPopup.Closed += ddb.HandlePopupContentClosed;
-                newPopup.StaysOpen = true;
+                newMenu.Opened += ddb.HandlePopupContentOpened;
+                newMenu.Closed += ddb.HandlePopupContentClosed;
+                newMenu.StaysOpen = true;
 
 
                 ddb.Checked += ddb.HandleCheckedChanged;

@@ -318,7 +318,7 @@ namespace NGPR.Controls
         static void HandleIsSelectedChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var tile = (FilterTile)d;
-            tile.SelectionBorder.BorderBrush = (bool)e.NewValue ? (Brush)tile.FindResource("AccentColor") : Brushes.Transparent;
+            tile.SelectionBorder.BorderBrush = (bool)e.NewValue ? (Brush)tile.FindResource("AccentBrush") : Brushes.Transparent;
         }
 
         void HandleFilterPropertyChanged(object sender, PropertyChangedEventArgs e)

@@ -311,18 +311,18 @@ namespace NGPR.Controls {
             control._ignoreChanges = false;
         } // HandleInHeightChanged
         /// <summary>
-        /// Specifies ResizeText
+        /// Specifies OriginalSizeText
         /// </summary>
-        public static readonly DependencyProperty ResizeTextProperty;
+        public static readonly DependencyProperty OriginalSizeTextProperty;
 
         /// <summary>
-        /// Get or set ResizeText
+        /// Get or set OriginalSizeText
         /// </summary>
-        public string ResizeText
+        public string OriginalSizeText
         {
-            get { return (string)GetValue(ResizeTextProperty); }
-            set { SetValue(ResizeTextProperty, value); }
-        } // ResizeText
+            get { return (string)GetValue(OriginalSizeTextProperty); }
+            set { SetValue(OriginalSizeTextProperty, value); }
+        } // OriginalSizeText
         /// <summary>
         /// Specifies scale factor
         /// </summary>
@@ -389,8 +389,8 @@ namespace NGPR.Controls {
             control.InWidth = scaleFactor * control.OriginalWidth / control.Dpi;
             control.InHeight = scaleFactor * control.OriginalHeight / control.Dpi;
             control._ignoreChanges = false;
-            string result = String.Format("{0} x {1}", control.OriginalWidth, control.OriginalHeight);
-            control.ResizeText = String.Format(Properties.Resources.ResultSize, result);
+            string originalSize = String.Format("{0} x {1}", control.OriginalWidth, control.OriginalHeight);
+            control.OriginalSizeText = String.Format(Properties.Resources.OriginalSize, originalSize);
         } // HandleOriginalWidthHeightScaleChanged
         /// <summary>
         /// Specifies OriginalCmWidth
@@ -538,7 +538,7 @@ namespace NGPR.Controls {
             CmHeightProperty = DependencyProperty.Register("CmHeight", typeof(double), typeof(ScalingControl), new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, HandleCmHeightChanged));
             InWidthProperty = DependencyProperty.Register("InWidth", typeof(double), typeof(ScalingControl), new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, HandleInWidthChanged));
             InHeightProperty = DependencyProperty.Register("InHeight", typeof(double), typeof(ScalingControl), new FrameworkPropertyMetadata(0.0, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, HandleInHeightChanged));
-            ResizeTextProperty = DependencyProperty.Register("ResizeText", typeof(string), typeof(ScalingControl), new UIPropertyMetadata());
+            OriginalSizeTextProperty = DependencyProperty.Register("OriginalSizeText", typeof(string), typeof(ScalingControl), new UIPropertyMetadata());
             ScaleFactorProperty = DependencyProperty.Register("ScaleFactor", typeof(double), typeof(ScalingControl), new FrameworkPropertyMetadata(2.0, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, HandleOriginalWidthHeightScaleChanged));
             OriginalWidthProperty = DependencyProperty.Register("OriginalWidth", typeof(int), typeof(ScalingControl), new UIPropertyMetadata(HandleOriginalWidthHeightScaleChanged));
             OriginalHeightProperty = DependencyProperty.Register("OriginalHeight", typeof(int), typeof(ScalingControl), new UIPropertyMetadata(HandleOriginalWidthHeightScaleChanged));

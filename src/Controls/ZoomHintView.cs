@@ -15,7 +15,7 @@ namespace NGPR.Controls
         private System.Windows.Shapes.Rectangle _rectangle;
         private System.Windows.Controls.Image _image;
 
-        private bool _isBusy;
+        private bool _isDragging;
 
         private Size _filterTileImageSize;
 
@@ -47,19 +47,19 @@ namespace NGPR.Controls
         }
 
 
-        public void UpdateRectangleView(Size bitmapSize, Size viewSize, Point position)
+        public void UpdateRectangleView(Size fullSize, Size viewSize, Point position)
         {
-            if (_isBusy)
+            if (_isDragging)
                 return;
 
             if (_rectangle == null)
                 return;
 
-            _filterTileImageSize = bitmapSize;
+            _filterTileImageSize = fullSize;
 
 
-            double fx = _image.ActualWidth/bitmapSize.Width;
-            double fy = _image.ActualHeight/bitmapSize.Height;
+            double fx = _image.ActualWidth/fullSize.Width;
+            double fy = _image.ActualHeight/fullSize.Height;
             _rectangle.Width = viewSize.Width*fx;
             _rectangle.Height = viewSize.Height*fy;
 
@@ -106,15 +106,15 @@ namespace NGPR.Controls
             if (_rectangle == null || _image == null || _filterTileImageSize.Width <= 0 || _image.ActualWidth <= 0)
                 return;
 
-            _isBusy = CaptureMouse();
-            if (_isBusy)
+            _isDragging = CaptureMouse();
+            if (_isDragging)
                 MoveRectangle(e);
         }
 
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
-            if (_isBusy)
+            if (_isDragging)
                 MoveRectangle(e);
         }
 
@@ -127,7 +127,7 @@ namespace NGPR.Controls
         protected override void OnLostMouseCapture(MouseEventArgs e)
         {
             base.OnLostMouseCapture(e);
-            _isBusy = false;
+            _isDragging = false;
         }
 
         void MoveRectangle(MouseEventArgs e)

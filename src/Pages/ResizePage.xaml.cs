@@ -24,7 +24,7 @@ namespace NGPR.Pages
     public partial class ResizePage : UserControl
     {
         Size _imageSize;
-        bool _isWasChecked;
+        bool _wasPropertiesChecked;
         bool _isLocateToCenter;
         Window _mainWindow;
 
@@ -78,7 +78,7 @@ namespace NGPR.Pages
 
         public static readonly DependencyProperty SelectedViewProperty =
             DependencyProperty.Register("SelectedView", typeof(int),
-                typeof(ResizePage), new UIPropertyMetadata(-1, HandleSelectViewChanged));
+                typeof(ResizePage), new UIPropertyMetadata(-1, HandleSelectedViewChanged));
 
         public static readonly DependencyProperty ScaleProperty =
            DependencyProperty.Register("Scale", typeof(double), typeof(ResizePage), new UIPropertyMetadata(3.0d));
@@ -302,13 +302,13 @@ namespace NGPR.Pages
             if (e.Key != Key.F11)
                 return;
             if (GridScaling.Visibility == Visibility.Visible)
-                _isWasChecked = ToggleProperties.IsChecked.GetValueOrDefault() ==
+                _wasPropertiesChecked = ToggleProperties.IsChecked.GetValueOrDefault() ==
                                 true;
 
             GridScaling.Visibility = GridScaling.Visibility == Visibility.Visible
                                          ? Visibility.Collapsed
                                          : Visibility.Visible;
-            ToggleProperties.IsChecked = GridScaling.Visibility == Visibility.Visible && _isWasChecked;
+            ToggleProperties.IsChecked = GridScaling.Visibility == Visibility.Visible && _wasPropertiesChecked;
         }
 
         void HandleLoaded(object sender, RoutedEventArgs e)
@@ -607,7 +607,7 @@ namespace NGPR.Pages
             set { SetValue(SelectedViewProperty, value); }
         }
 
-        static void HandleSelectViewChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        static void HandleSelectedViewChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var pg = (ResizePage)d;
             var selectedView = e.NewValue as int? ?? 1;

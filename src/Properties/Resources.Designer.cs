@@ -751,9 +751,9 @@ namespace NGPR.Properties {
         /// <summary>
         ///   Looks up a localized string similar to Original size: {0}.
         /// </summary>
-        public static string ResultSize {
+        public static string OriginalSize {
             get {
-                return ResourceManager.GetString("ResultSize", resourceCulture);
+                return ResourceManager.GetString("OriginalSize", resourceCulture);
             }
         }
 
