@@ -15,7 +15,7 @@ namespace NGPR.Filters
 
         public override Double GetValue(Double x)
         {
-            return Math.Abs(x) < 4.0 ? Clean(Sinc(x) * BlackmanExactWindow(x / 4.0)) : 0.0;
+            return Math.Abs(x) < DefaultRadius ? Clean(Sinc(x) * BlackmanExactWindow(x / DefaultRadius)) : 0.0;
         }
     }
 }

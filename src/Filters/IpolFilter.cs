@@ -15,7 +15,7 @@ namespace NGPR.Filters
 
         public override Double GetValue(Double x)
         {
-            return Math.Abs(x) < 3.0 ? Clean(Sinc(x) * Sinc(x / 3.0)) : 0.0;
+            return Math.Abs(x) < DefaultRadius ? Clean(Sinc(x) * Sinc(x / DefaultRadius)) : 0.0;
         }
     }
 }

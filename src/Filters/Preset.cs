@@ -51,8 +51,8 @@ namespace NGPR.Filters
                         break;
                     }
                 }
-                ResetNotPropertyToDefault(foundProperties, edgeProperties);
-                ResetNotPropertyToDefault(foundProperties, properties);
+                ResetMissingPropertiesToDefault(foundProperties, edgeProperties);
+                ResetMissingPropertiesToDefault(foundProperties, properties);
             }
 
             filter.UndoService.Reset();
@@ -73,7 +73,7 @@ namespace NGPR.Filters
             }
         }
 
-        private static void ResetNotPropertyToDefault(HashSet<Property> foundProperties, IEnumerable<Property> properties)
+        private static void ResetMissingPropertiesToDefault(HashSet<Property> foundProperties, IEnumerable<Property> properties)
         {
             foreach (Property property in properties)
             {

@@ -17,12 +17,12 @@ namespace NGPR.Filters
             AppRootPath = Path.Combine(AppEnvironment.AppPresetsPath, filterType.Name);
             RootPath = Path.Combine(AppEnvironment.PresetsPath, filterType.Name);
 
-            var appInfos = new DirectoryInfo(AppRootPath);
+            var appFolder = new DirectoryInfo(AppRootPath);
 
             // Load system presets (a missing folder is caught below, and the user's presets still load)
             try
             {
-                foreach (FileInfo file in appInfos.GetFiles("*.preset"))
+                foreach (FileInfo file in appFolder.GetFiles("*.preset"))
                 {
                     var preset = new Preset(this)
                     {
@@ -46,15 +46,15 @@ namespace NGPR.Filters
             {
             }
 
-            var infos = new DirectoryInfo(RootPath);
-            if (!infos.Exists)
+            var userFolder = new DirectoryInfo(RootPath);
+            if (!userFolder.Exists)
             {
                 return;
             }
 
             try
             {
-                foreach (FileInfo file in infos.GetFiles("*.preset"))
+                foreach (FileInfo file in userFolder.GetFiles("*.preset"))
                 {
                     var preset = new Preset(this)
                     {

@@ -31,61 +31,61 @@ namespace NGPR.Filters
             #region Do x pass
 
             ContributorEntry[] contrib = new ContributorEntry[newWidth];
-            double wdth = scaleX < 1 ? DefaultRadius / scaleX : DefaultRadius;
-            int contributorLength = (int)Math.Floor(2 * wdth + 1);
+            double support = scaleX < 1 ? DefaultRadius / scaleX : DefaultRadius;
+            int contributorLength = (int)Math.Floor(2 * support + 1);
             var scaleAdjust = scaleX < 1d ? scaleX : 1d;
-            var progress = 0.25 / (Double)newWidth;
+            var progress = 0.25 / newWidth;
             Parallel.For(0, newWidth, x =>
             {
-                contrib[x].N = 0;
-                contrib[x].P = new Contributor[contributorLength];
-                contrib[x].Wsum = 0.0;
+                contrib[x].Count = 0;
+                contrib[x].Contributors = new Contributor[contributorLength];
+                contrib[x].WeightSum = 0.0;
 
                 double center = (x + 0.5) / scaleX;
-                int startP = Math.Max((int)Math.Floor(center - wdth), 0);
-                int endP = Math.Min((int)Math.Ceiling(center + wdth), w - 1);
+                int startP = Math.Max((int)Math.Floor(center - support), 0);
+                int endP = Math.Min((int)Math.Ceiling(center + support), w - 1);
 
                 for (int j = startP; j <= endP; j++)
                 {
                     double weight = GetValue((center - j - 0.5) * scaleAdjust);
                     if (weight != 0)
                     {
-                        contrib[x].P[contrib[x].N].Pixel = j;
-                        contrib[x].P[contrib[x].N].Weight = weight;
+                        contrib[x].Contributors[contrib[x].Count].Pixel = j;
+                        contrib[x].Contributors[contrib[x].Count].Weight = weight;
 
-                        contrib[x].Wsum += weight;
-                        contrib[x].N++;
+                        contrib[x].WeightSum += weight;
+                        contrib[x].Count++;
                     }
                 }
                 progressReporter.AddProgress(progress);
                 progressReporter.CancellationToken.ThrowIfCancellationRequested();
             });
 
-            progress = 0.25 / (Double)h;
+            progress = 0.25 / h;
 
             Parallel.For(0, h, y =>
             {
                 for (int x = newWidth - 1; x > -1; x--)
                 {
                     Double b = 0.0, g = 0.0, r = 0.0;
-                    for (int j = contrib[x].N - 1; j > -1; j--)
+                    for (int j = contrib[x].Count - 1; j > -1; j--)
                     {
-                        Double weight = contrib[x].P[j].Weight;
+                        Double weight = contrib[x].Contributors[j].Weight;
                         if (weight == 0)
                         {
                             continue;
                         }
 
-                        int index = (y * w) + contrib[x].P[j].Pixel;
+                        int index = (y * w) + contrib[x].Contributors[j].Pixel;
                         b += input[index].B * weight;
                         g += input[index].G * weight;
                         r += input[index].R * weight;
                     }
 
                     int index2 = (y * newWidth) + x;
-                    work[index2].B = (Byte)Math.Min(Math.Max(b / contrib[x].Wsum, 0.0), 255.0);
-                    work[index2].G = (Byte)Math.Min(Math.Max(g / contrib[x].Wsum, 0.0), 255.0);
-                    work[index2].R = (Byte)Math.Min(Math.Max(r / contrib[x].Wsum, 0.0), 255.0);
+                    work[index2].B = (Byte)Math.Min(Math.Max(b / contrib[x].WeightSum, 0.0), 255.0);
+                    work[index2].G = (Byte)Math.Min(Math.Max(g / contrib[x].WeightSum, 0.0), 255.0);
+                    work[index2].R = (Byte)Math.Min(Math.Max(r / contrib[x].WeightSum, 0.0), 255.0);
                 }
                 progressReporter.AddProgress(progress);
                 progressReporter.CancellationToken.ThrowIfCancellationRequested();
@@ -96,60 +96,60 @@ namespace NGPR.Filters
             #region Do y pass
 
             contrib = new ContributorEntry[newHeight];
-            wdth = scaleY < 1 ? DefaultRadius / scaleY : DefaultRadius;
-            contributorLength = (int)Math.Floor(2 * wdth + 1);
+            support = scaleY < 1 ? DefaultRadius / scaleY : DefaultRadius;
+            contributorLength = (int)Math.Floor(2 * support + 1);
             scaleAdjust = scaleY < 1d ? scaleY : 1d;
-            progress = 0.25 / (Double)newHeight;
+            progress = 0.25 / newHeight;
 
             Parallel.For(0, newHeight, y =>
             {
-                contrib[y].N = 0;
-                contrib[y].P = new Contributor[contributorLength];
-                contrib[y].Wsum = 0.0;
+                contrib[y].Count = 0;
+                contrib[y].Contributors = new Contributor[contributorLength];
+                contrib[y].WeightSum = 0.0;
 
                 double center = (y + 0.5) / scaleY;
-                int startP = Math.Max((int)(center - wdth), 0);
-                int endP = Math.Min((int)(center + wdth), h - 1);
+                int startP = Math.Max((int)(center - support), 0);
+                int endP = Math.Min((int)(center + support), h - 1);
 
                 for (int j = startP; j <= endP; j++)
                 {
                     double weight = GetValue((center - j - 0.5) * scaleAdjust);
                     if (weight != 0)
                     {
-                        contrib[y].P[contrib[y].N].Pixel = j;
-                        contrib[y].P[contrib[y].N].Weight = weight;
+                        contrib[y].Contributors[contrib[y].Count].Pixel = j;
+                        contrib[y].Contributors[contrib[y].Count].Weight = weight;
 
-                        contrib[y].Wsum += weight;
-                        contrib[y].N++;
+                        contrib[y].WeightSum += weight;
+                        contrib[y].Count++;
                     }
                 }
                 progressReporter.AddProgress(progress);
                 progressReporter.CancellationToken.ThrowIfCancellationRequested();
             });
 
-            progress = 0.25 / (Double)newWidth;
+            progress = 0.25 / newWidth;
 
             Parallel.For(0, newWidth, x =>
             {
                 for (int y = newHeight - 1; y > -1; y--)
                 {
                     Double b = 0.0, g = 0.0, r = 0.0;
-                    for (int j = contrib[y].N - 1; j > -1; j--)
+                    for (int j = contrib[y].Count - 1; j > -1; j--)
                     {
-                        double weight = contrib[y].P[j].Weight;
+                        double weight = contrib[y].Contributors[j].Weight;
                         if (weight == 0)
                         {
                             continue;
                         }
-                        int index = x + contrib[y].P[j].Pixel * newWidth;
+                        int index = x + contrib[y].Contributors[j].Pixel * newWidth;
                         b += work[index].B * weight;
                         g += work[index].G * weight;
                         r += work[index].R * weight;
                     }
                     int index2 = x + y * newWidth;
-                    output[index2].B = (Byte)Math.Min(Math.Max(b / contrib[y].Wsum, 0.0), 255.0);
-                    output[index2].G = (Byte)Math.Min(Math.Max(g / contrib[y].Wsum, 0.0), 255.0);
-                    output[index2].R = (Byte)Math.Min(Math.Max(r / contrib[y].Wsum, 0.0), 255.0);
+                    output[index2].B = (Byte)Math.Min(Math.Max(b / contrib[y].WeightSum, 0.0), 255.0);
+                    output[index2].G = (Byte)Math.Min(Math.Max(g / contrib[y].WeightSum, 0.0), 255.0);
+                    output[index2].R = (Byte)Math.Min(Math.Max(r / contrib[y].WeightSum, 0.0), 255.0);
                 }
                 progressReporter.AddProgress(progress);
                 progressReporter.CancellationToken.ThrowIfCancellationRequested();
@@ -179,12 +179,7 @@ namespace NGPR.Filters
 
         protected static Double Clean(Double x)
         {
-            Double temp = x;
-            if (temp < 0.0)
-            {
-                temp *= -1.0;
-            }
-            return temp < 0.000012500000 ? 0.0 : x;
+            return Math.Abs(x) < 0.000012500000 ? 0.0 : x;
         }
 
         protected static Double Sinc(Double x)
@@ -205,9 +200,9 @@ namespace NGPR.Filters
             public Float3 ToFloat3()
             {
                 Float3 v;
-                v.B = ((Single)B) / 255f;
-                v.G = ((Single)G) / 255f;
-                v.R = ((Single)R) / 255f;
+                v.B = B / 255f;
+                v.G = G / 255f;
+                v.R = R / 255f;
                 return v;
             }
         }
@@ -220,9 +215,9 @@ namespace NGPR.Filters
 
         private struct ContributorEntry
         {
-            public Int32 N;
-            public Contributor[] P;
-            public Double Wsum;
+            public Int32 Count;
+            public Contributor[] Contributors;
+            public Double WeightSum;
         }
     }
 }

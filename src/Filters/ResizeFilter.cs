@@ -235,7 +235,7 @@ namespace NGPR.Filters
 		protected void RaisePropertyChanged(string propertyName)
 		{
 			if (PropertyChanged != null)
-				PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+				PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
 		}
 
 		/// <summary>
@@ -246,34 +246,34 @@ namespace NGPR.Filters
 		{
 			return new Task<BitmapData>(() =>
 				{
-					BitmapData o2, o = source;
+					BitmapData next, current = source;
 
 					if (PreSharpen > 0)
 					{
-						o2 = Sharpen(o, PreSharpen);
-						o.Dispose();
-						o = o2;
+						next = Sharpen(current, PreSharpen);
+						current.Dispose();
+						current = next;
 					}
-					// Denoising and dithering work on o in place, so no disposal is needed here.
+					// Denoising and dithering work on current in place, so no disposal is needed here.
 					if (DeNoise > 0)
-						WaveletDenoiser.Denoise(o, DeNoise);
+						WaveletDenoiser.Denoise(current, DeNoise);
 					if (Dither > 0)
-						AddDither(o, Dither);
+						AddDither(current, Dither);
 
 					if (scaleFactor != 1)
 					{
-						o2 = OnResize(o, scaleFactor, progressReporter);
-						o.Dispose();
-						o = o2;
+						next = OnResize(current, scaleFactor, progressReporter);
+						current.Dispose();
+						current = next;
 					}
 
 					// The edge step runs if any of these three settings asks for it.
 					if (EdgeBlurSharpen != 0f || EdgeContrast > 0f || IsShowEdge)
 					{
-						o2 = new EdgeEnhancement(o).Process(IsShowEdge, IsNormalizeEdgeContrast, LowEdgeThreshold, HighEdgeThreshold, GaussianKernelEdgeRadius,
+						next = new EdgeEnhancement(current).Process(IsShowEdge, IsNormalizeEdgeContrast, LowEdgeThreshold, HighEdgeThreshold, GaussianKernelEdgeRadius,
 						                                    GaussianKernelEdgeWidth, EdgeBlurSharpen, EdgeContrast, EdgeBlurRadius);
-						o.Dispose();
-						o = o2;
+						current.Dispose();
+						current = next;
 					}
 
 					// Progress is marked complete before the post-sharpen step, which still runs
@@ -282,12 +282,12 @@ namespace NGPR.Filters
 
 					if (PostSharpen > 0)
 					{
-						o2 = Sharpen(o, PostSharpen);
-						o.Dispose();
-						return o = o2;
+						next = Sharpen(current, PostSharpen);
+						current.Dispose();
+						return next;
 					}
 
-					return o;
+					return current;
 				}, progressReporter.CancellationToken);
 		}
 
@@ -309,7 +309,7 @@ namespace NGPR.Filters
 
 			int i;
 
-			//Unchanged YC1 and YC2
+			//Unchanged first and last rows
 			var z = (bitmapData.Height - 1) * width;
 			// The kernel needs all eight neighbours, so the outer rows and columns are copied
 			// unchanged.
@@ -318,7 +318,7 @@ namespace NGPR.Filters
 				output[i] = input[i];
 				output[z + i] = input[z + i];
 			}
-			//unchanged XC1 and XC2
+			//unchanged first and last columns
 			for (i = 0; i < bitmapData.Height; i++)
 			{
 				output[i * width] = input[i * width];
