@@ -27,7 +27,7 @@ namespace NGPR
 
         void Application_Startup(object sender, StartupEventArgs e)
         {
-            var args = new List<string>(e.Args).ToArray();
+            var args = e.Args;
 
             var inputFilename = string.Empty;
             var outputFilename = string.Empty;
@@ -35,10 +35,8 @@ namespace NGPR
 
             var callerName = string.Empty;
 
-            var i = 0;
-
-            for (i = 0; i < args.Length; i++)
-            // Use standart loop to have acses to next argument
+            // Use a standard loop to have access to the next argument
+            for (var i = 0; i < args.Length; i++)
             {
                 var arg = args[i];
                 if (arg == "-caller")

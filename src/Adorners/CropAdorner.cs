@@ -161,7 +161,6 @@ namespace NGPR.Adorners
 			// 2000-unit-high picture gives k = 0.2, and k scales both X and Y below.
 			double k = (ky + ky) * r;
 
-			Pen penBorder = new Pen(Brushes.Black, 1);
 			Pen penGrid = new Pen(new SolidColorBrush(Color.FromArgb(128, 128, 128, 128)), 1);
 			Pen penRuleOfThird = new Pen(Brushes.White, 1);
 			penRuleOfThird.DashStyle = new DashStyle(new double[] { 5 }, 0);
@@ -198,11 +197,8 @@ namespace NGPR.Adorners
 			dc.DrawLine(penGrid, ptBottomRight, ptBottomLeft);
 			dc.DrawLine(penGrid, ptBottomLeft, ptTopLeft);
 
-			Brush brushAnchor = Brushes.White;
-			Pen penAnchor = penBorder;
-
-			penAnchor = null;
-			brushAnchor = accentBrush;
+			Brush brushAnchor = accentBrush;
+			Pen penAnchor = null;
 
 			// The full top and left edges as vectors. Stepping i/3 along them gives lines at 0,
 			// 1/3, 2/3 and the whole length, so the outer edges are redrawn as part of the grid.

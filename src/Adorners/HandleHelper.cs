@@ -39,8 +39,6 @@ namespace NGPR.Adorners
 
             public override bool HitTest(Point hitPoint, Rect bounds, System.Windows.Media.Matrix matrix, double zoom)
             {
-                var xAxis = GeometryHelper.Normalized(GeometryHelper.BasisX(matrix));
-                var yAxis = GeometryHelper.Normalized(GeometryHelper.BasisY(matrix));
 
                 // Corners go from relative to bounds space through GeometryHelper.Center, then
                 // into view space through the matrix. Three mapped corners fix the possibly

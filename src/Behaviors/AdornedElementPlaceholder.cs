@@ -108,7 +108,7 @@ namespace NGPR.Behaviors
             if (height <= 0 || double.IsNaN(height) || double.IsInfinity(height))
                 height = 1;
             
-            return new System.Windows.Size(width, height);
+            return new Size(width, height);
         }
 
         #endregion

@@ -22,7 +22,7 @@ namespace NGPR.Behaviors
         /// Creates and stores an empty collection on first read, so callers always get one. Storing
         /// it fires OnAdornersChanged, which links it to the element.
         /// </summary>
-        [DesignerSerializationVisibility(System.ComponentModel.DesignerSerializationVisibility.Hidden)]
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public static AdornerCollection GetAdorners(FrameworkElement element)
         {
             if (element == null)

@@ -101,7 +101,7 @@ namespace NGPR.Behaviors
                 FrameworkElement adornedElement = AdornedElement;
                 if (adornedElement != null)
                 {
-                    return VisualTreeHelper.GetParent(AdornedElement) as UIElement;
+                    return VisualTreeHelper.GetParent(adornedElement) as UIElement;
                 }
                 return null;
             }

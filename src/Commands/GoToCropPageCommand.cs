@@ -11,11 +11,12 @@ namespace NGPR.Commands
             var p = new CropPage();
             var s = parameter as BitmapSource;
             if (s == null) return;
-            if (s is CroppedBitmap)
+            var cropped = s as CroppedBitmap;
+            if (cropped != null)
             {
-                Int32Rect cRect = ((CroppedBitmap) s).SourceRect;
+                Int32Rect cRect = cropped.SourceRect;
                 p.CropRect = new Rect(cRect.X, cRect.Y, cRect.Width, cRect.Height);
-                p.BitmapSource = ((CroppedBitmap) s).Source;
+                p.BitmapSource = cropped.Source;
             }
             else
             {

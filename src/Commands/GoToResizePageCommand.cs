@@ -13,9 +13,9 @@ namespace NGPR.Commands
                 MainWindow.ResizePage = new ResizePage();
             }
 
-            if ((parameter != null))
+            if (parameter != null)
             {
-                MainWindow.ResizePage.SetPhotos(parameter is Photo[] ? parameter as Photo[] : new[] { (Photo)parameter });
+                MainWindow.ResizePage.SetPhotos(parameter as Photo[] ?? new[] { (Photo)parameter });
             }
 
             MainZone.Child = MainWindow.ResizePage;

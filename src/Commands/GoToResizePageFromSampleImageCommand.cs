@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 
 namespace NGPR.Commands
 {
@@ -10,8 +9,7 @@ namespace NGPR.Commands
         {
             MainWindow.ResizePage = new Pages.ResizePage();
 
-            string directoryName = Path.GetDirectoryName(Path.Combine(Assembly.GetExecutingAssembly().Location));
-            string filename = String.Format(@"{0}\SampleImages\sample{1}.jpg", directoryName, parameter);
+            string filename = Path.Combine(AppEnvironment.SamplePhotosPath, String.Format("sample{0}.jpg", parameter));
             if (String.IsNullOrEmpty(filename))
             {
                 return;

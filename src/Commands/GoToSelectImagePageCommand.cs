@@ -6,8 +6,7 @@ namespace NGPR.Commands
     {
         protected override void OnExecute(object parameter)
         {
-            var p = new SelectImagePage();
-            MainZone.Child = p;
+            MainZone.Child = new SelectImagePage();
         }
     }
 }

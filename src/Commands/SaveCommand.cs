@@ -54,8 +54,7 @@ namespace NGPR.Commands
             if ((MainWindow.ResizePage != null) && (MainWindow.ResizePage.Photos != null))
             {
                 var photo = (Photo) MainWindow.ResizePage.Photos.CurrentItem;
-                string name = Path.GetFileNameWithoutExtension(photo.Filename) + Resources.SaveAsExtension;
-                dlg.FileName = name;
+                dlg.FileName = Path.GetFileNameWithoutExtension(photo.Filename) + Resources.SaveAsExtension;
             }
 
             // Display and go
@@ -148,7 +147,7 @@ namespace NGPR.Commands
             var mainWindow = (MainWindow)Application.Current.MainWindow;
             mainWindow.ModalLayerContent = progressControl;
 
-            var t = Helpers.BitmapSourceHelper.LargeResize(bitmapSource, filterTile.SelectedFilter, filterTile.Scale, filterTile.Dpi, pr);
+            var t = BitmapSourceHelper.LargeResize(bitmapSource, filterTile.SelectedFilter, filterTile.Scale, filterTile.Dpi, pr);
 
             // Show save result
             t.ContinueWith(delegate(Task<BitmapSource> task)

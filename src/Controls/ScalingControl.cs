@@ -164,8 +164,8 @@ namespace NGPR.Controls {
                 return;
             int newDpi = (int)e.NewValue;
             control._ignoreChanges = true;
-            control.MaxPixelWidth = (int)Math.Ceiling(10d * control.OriginalWidth);
-            control.MaxPixelHeight = (int)Math.Ceiling(10d * control.OriginalHeight);
+            control.MaxPixelWidth = 10 * control.OriginalWidth;
+            control.MaxPixelHeight = 10 * control.OriginalHeight;
             control.MaxCmWidth = 10d * control.OriginalWidth / control.Dpi * 2.54;
             control.MaxCmHeight = 10d * control.OriginalHeight / control.Dpi * 2.54;
             control.MaxInWidth = 10d * control.OriginalWidth / control.Dpi;
@@ -372,8 +372,8 @@ namespace NGPR.Controls {
                 return;
             double scaleFactor = control.ScaleFactor;
             control._ignoreChanges = true;
-            control.MaxPixelWidth = (int)Math.Ceiling(10d * control.OriginalWidth);
-            control.MaxPixelHeight = (int)Math.Ceiling(10d * control.OriginalHeight);
+            control.MaxPixelWidth = 10 * control.OriginalWidth;
+            control.MaxPixelHeight = 10 * control.OriginalHeight;
             control.MaxCmWidth = 10d * control.OriginalWidth / control.Dpi * 2.54;
             control.MaxCmHeight = 10d * control.OriginalHeight / control.Dpi * 2.54;
             control.MaxInWidth = 10d * control.OriginalWidth / control.Dpi;
@@ -573,7 +573,6 @@ namespace NGPR.Controls {
         /// </summary>
         public override void OnApplyTemplate() {
             base.OnApplyTemplate();
-            Object unit = GetTemplateChild("UnitComboBox");
             if (_editor != null)
                 _editor.IsSliderPressedChanged -= _editor_IsSliderPressedChanged;
             _editor = GetTemplateChild("PART_ScaleSlider") as PropertyValueEditor;

@@ -66,8 +66,7 @@ namespace NGPR.Controls
 
             double left = position.X*fx;
             double top = position.Y*fy;
-            var transform = new TranslateTransform(left, top);
-            _rectangle.RenderTransform = transform;
+            _rectangle.RenderTransform = new TranslateTransform(left, top);
         }
 
 
@@ -95,8 +94,7 @@ namespace NGPR.Controls
 
 
             // Update position of rectangle-control
-            var transform = new TranslateTransform(left, top);
-            _rectangle.RenderTransform = transform;
+            _rectangle.RenderTransform = new TranslateTransform(left, top);
         }
 
 

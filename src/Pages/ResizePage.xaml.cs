@@ -291,8 +291,7 @@ namespace NGPR.Pages
             Application.Current.MainWindow.Title = Settings.Default.ApplicationName;
             if (current != null)
             {
-                string name = " - " + Path.GetFileName(current.Filename);
-                Application.Current.MainWindow.Title += name; 
+                Application.Current.MainWindow.Title += " - " + Path.GetFileName(current.Filename);
                 _isLocateToCenter = true;
             }
         }
@@ -302,8 +301,7 @@ namespace NGPR.Pages
             if (e.Key != Key.F11)
                 return;
             if (GridScaling.Visibility == Visibility.Visible)
-                _wasPropertiesChecked = ToggleProperties.IsChecked.GetValueOrDefault() ==
-                                true;
+                _wasPropertiesChecked = ToggleProperties.IsChecked.GetValueOrDefault();
 
             GridScaling.Visibility = GridScaling.Visibility == Visibility.Visible
                                          ? Visibility.Collapsed
@@ -320,7 +318,7 @@ namespace NGPR.Pages
             if (_mainWindow != null) 
                 _mainWindow.PreviewMouseDown += HandlePreviewMouseDown;
 
-            SelectedView = Settings.Default.LastDisplayMode != -1 ? Settings.Default.LastDisplayMode : 1;
+            SelectedView = Settings.Default.LastDisplayMode != -1 ? Settings.Default.LastDisplayMode : (int)DisplayModes.Single;
             Settings.Default.LastDisplayMode = SelectedView;
 
             PanView.PanViewPositionChanged += HandlePanViewPositionChanged;
@@ -610,7 +608,7 @@ namespace NGPR.Pages
         static void HandleSelectedViewChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var pg = (ResizePage)d;
-            var selectedView = e.NewValue as int? ?? 1;
+            var selectedView = e.NewValue as int? ?? (int)DisplayModes.Single;
 
             switch (selectedView)
             {
